@@ -62,18 +62,18 @@ namespace Syrofen.Water.Darwin.Calibrator.Engine.Domain
 
 		#region ICalibratorNumericalEngine Members
 
-		public override IDarwinCalibratorEngineProgressCallbacks ProgressCallback
+		public IDarwinCalibratorEngineProgressCallbacks ProgressCallback
 		{
 			set { this.m_progressCallbacks = value; }
 		}
 
-		public override void SetCalibratorLicensingInfo(License license)
+		public void SetCalibratorLicensingInfo(License license)
 		{
 			this.m_calibratorLicense = license;
 		}
 
 
-		public override void SetWaterLicensingInfo(License license)
+		public void SetWaterLicensingInfo(License license)
 		{
 			this.m_waterLicense = license;
 		}
@@ -108,8 +108,17 @@ namespace Syrofen.Water.Darwin.Calibrator.Engine.Domain
 				this.EngineSimulationFinished(this, EventArgs.Empty);
 			}
 		}
-		public override event EventHandler EngineSimulationStarted;
-		public override event EventHandler EngineSimulationFinished;
+		public event EventHandler EngineSimulationStarted;
+		public event EventHandler EngineSimulationFinished;
+
+		/// <summary>
+		/// Runs the calibration of the run's input file into its report and output files.
+		/// </summary>
+		public override void Run(int calibratorRunID)
+		{
+			this.RunBasicCalibration(new StandInCalibratorEngine(), CalibratorResultDataConnection.InputFileName(this.DomainDataSet, calibratorRunID),
+				CalibratorResultDataConnection.ReportFileName(this.DomainDataSet, calibratorRunID), CalibratorResultDataConnection.OutputFileName(this.DomainDataSet, calibratorRunID));
+		}
 
 		/// <summary>
 		/// The start and finish events bracket the engine call. If Execute throws, the finish event

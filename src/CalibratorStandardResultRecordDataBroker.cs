@@ -3,7 +3,6 @@ using System.Collections;
 using Syrofen.Domain;
 using Syrofen.Domain.ModelingObjects;
 using Syrofen.Support.Support;
-using Syrofen.Support.User;
 
 namespace Syrofen.Water.Darwin.Calibrator.Engine.Domain
 {
