@@ -42,7 +42,7 @@ solution 0.5
   status 300 4 0 1
   status 301 4 2 0
   flowobservation 5
-    flow 400 -10 -13
+    flow 400 -10 13
     flow 401 5 4
     flow 402 3 3
   flowobservation 6
