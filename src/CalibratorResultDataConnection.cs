@@ -50,8 +50,8 @@ namespace Syrofen.Water.Darwin.Calibrator.Engine.Domain
 				// OutputReader returned non-null, so m_readers already exists. The reader is
 				// closed before its entry is removed, so no open reader is left without a map
 				// entry.
-				CalibratorResultReader calibratorResultReader = (CalibratorResultReader) m_readers?[calibratorRunID];
-				calibratorResultReader?.Close();
+				CalibratorResultReader calibratorResultReader = (CalibratorResultReader) m_readers[calibratorRunID];
+				calibratorResultReader.Close();
 				m_readers.Remove(calibratorRunID);
 			}
 		}
@@ -123,12 +123,12 @@ namespace Syrofen.Water.Darwin.Calibrator.Engine.Domain
 
 		public sealed override string[] ResultPathAndFileNamesFor(string databasePathAndFileName)
 		{
-			HmIDCollection collectionIds = ResultConnectionIDs();
+			HmIDCollection connectionIDs = ResultConnectionIDs();
 			string[] results = new string[0];
 
-			for (int i = 0; i < collectionIds.Count; i++)
+			for (int i = 0; i < connectionIDs.Count; i++)
 			{
-				int connectionID = collectionIds[i];
+				int connectionID = connectionIDs[i];
 				// With the wildcard flag set, the name may match several files per connection.
 				// Directory.GetFiles expands it, and every match is appended to the result.
 				string fileName = GetFileName(databasePathAndFileName, GetConnectionType(DomainDataSet), DomainDataSet.Id, connectionID, "xpt", true);
@@ -222,7 +222,7 @@ namespace Syrofen.Water.Darwin.Calibrator.Engine.Domain
 			{
 				return new CalibratorSnapshotSolutionResultsDataBroker(this);
 			}
-			
+			else
 			{
 				throw new Exception("CalibratorResultDataConnection: Unknown ResultRecordDataBroker");
 			}
