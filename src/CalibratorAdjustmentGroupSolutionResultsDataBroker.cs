@@ -37,10 +37,10 @@ namespace Syrofen.Water.Darwin.Calibrator.Engine.Domain
 				{
 					//need to sum up all calibrated roughnesses into this total
 					int totalCount = 0;
-					for (int aIdx = 0; aIdx < curReader.Header.PipeAdjustmentGroupCount; aIdx++)
+					for (int pipeAdjustmentGroupIdx = 0; pipeAdjustmentGroupIdx < curReader.Header.PipeAdjustmentGroupCount; pipeAdjustmentGroupIdx++)
 					{
 						totalCount = totalCount +
-							curReader.SolutionExportDataBroker.PipeAdjustmentPipeCount(solutionID, aIdx);
+							curReader.SolutionExportDataBroker.PipeAdjustmentPipeCount(solutionID, pipeAdjustmentGroupIdx);
 					}
 					return totalCount;
 				}
@@ -54,10 +54,10 @@ namespace Syrofen.Water.Darwin.Calibrator.Engine.Domain
 					int totalCount = 0;
 					// This sums nodes per group, so it matches the one-row-per-node table built by
 					// GetAdjustGroupDemandResultsCollection.
-					for (int aIdx = 0; aIdx < curReader.Header.JunctionAdjustmentGroupCount; aIdx++)
+					for (int demandAdjustmentGroupIdx = 0; demandAdjustmentGroupIdx < curReader.Header.JunctionAdjustmentGroupCount; demandAdjustmentGroupIdx++)
 					{
 						totalCount = totalCount +
-							curReader.SolutionExportDataBroker.JunctionAdjustmentJunctionCount(solutionID, aIdx);
+							curReader.SolutionExportDataBroker.JunctionAdjustmentJunctionCount(solutionID, demandAdjustmentGroupIdx);
 					}
 					return totalCount;
 				}
@@ -146,10 +146,10 @@ namespace Syrofen.Water.Darwin.Calibrator.Engine.Domain
 			// Groups are addressed by index from zero up to the header count. The group ID used in
 			// rows comes from the solution data, not from the index.
 			int adjustmentGroupCount = reader.Header.PipeAdjustmentGroupCount;
-			for (int aIdx = 0; aIdx < adjustmentGroupCount; aIdx++)
+			for (int pipeAdjustmentGroupIdx = 0; pipeAdjustmentGroupIdx < adjustmentGroupCount; pipeAdjustmentGroupIdx++)
 			{
-				PipeAdjustmentPipe[] curPipeArr = reader.SolutionExportDataBroker.PipeAdjustmentPipes(solutionID, aIdx);
-				int curGroupID = reader.SolutionExportDataBroker.PipeAdjustmentGroupID(solutionID, aIdx);
+				PipeAdjustmentPipe[] curPipeArr = reader.SolutionExportDataBroker.PipeAdjustmentPipes(solutionID, pipeAdjustmentGroupIdx);
+				int curGroupID = reader.SolutionExportDataBroker.PipeAdjustmentGroupID(solutionID, pipeAdjustmentGroupIdx);
 				for (int adjustmentPipeIdx = 0; adjustmentPipeIdx < curPipeArr.Length; adjustmentPipeIdx++)
 				{
 					PipeAdjustmentPipe curPipe = curPipeArr[adjustmentPipeIdx];
@@ -265,14 +265,14 @@ namespace Syrofen.Water.Darwin.Calibrator.Engine.Domain
 			curTable.BeginLoadData();
 
 			int statusAdjustmentCount = reader.Header.LinkStatusAdjustmentCount;
-			for (int aIdx = 0; aIdx < statusAdjustmentCount; aIdx++)
+			for (int statusAdjustmentIdx = 0; statusAdjustmentIdx < statusAdjustmentCount; statusAdjustmentIdx++)
 			{
 				DataRow newRow = curTable.NewRow();
-				newRow[linkIDCol] = reader.SolutionExportDataBroker.LinkStatusLinkID(solutionID, aIdx);
-				newRow[elementTypeCol] = reader.SolutionExportDataBroker.LinkStatusType(solutionID, aIdx);
+				newRow[linkIDCol] = reader.SolutionExportDataBroker.LinkStatusLinkID(solutionID, statusAdjustmentIdx);
+				newRow[elementTypeCol] = reader.SolutionExportDataBroker.LinkStatusType(solutionID, statusAdjustmentIdx);
 				// The engine's status value is collapsed to two states: 0 means closed and any
 				// other value means open.
-				int curOriginalStatus = Convert.ToInt32(reader.SolutionExportDataBroker.LinkStatusOriginalStatus(solutionID, aIdx));
+				int curOriginalStatus = Convert.ToInt32(reader.SolutionExportDataBroker.LinkStatusOriginalStatus(solutionID, statusAdjustmentIdx));
 				if (curOriginalStatus == 0)
 				{
 					newRow[originalStatusCol] = SolnOriginalStatus.InitialClosed;
@@ -281,7 +281,7 @@ namespace Syrofen.Water.Darwin.Calibrator.Engine.Domain
 				{
 					newRow[originalStatusCol] = SolnOriginalStatus.InitialOpen;
 				}
-				int curCalibratedStatus = Convert.ToInt32(reader.SolutionExportDataBroker.LinkStatusCalibratedStatus(solutionID, aIdx));
+				int curCalibratedStatus = Convert.ToInt32(reader.SolutionExportDataBroker.LinkStatusCalibratedStatus(solutionID, statusAdjustmentIdx));
 				if (curCalibratedStatus == 0)
 				{
 					newRow[adjustedStatusCol] = SolnAdjustedStatus.CalibClosed;
@@ -327,11 +327,11 @@ namespace Syrofen.Water.Darwin.Calibrator.Engine.Domain
 			curTable.BeginLoadData();
 
 			int adjustmentGroupCount = reader.Header.PipeAdjustmentGroupCount;
-			for (int aIdx = 0; aIdx < adjustmentGroupCount; aIdx++)
+			for (int pipeAdjustmentGroupIdx = 0; pipeAdjustmentGroupIdx < adjustmentGroupCount; pipeAdjustmentGroupIdx++)
 			{
 				DataRow newRow = curTable.NewRow();
-				int curGroupID = reader.SolutionExportDataBroker.PipeAdjustmentGroupID(solutionID, aIdx);
-				float curRoughness = reader.SolutionExportDataBroker.PipeAdjustmentRoughness(solutionID, aIdx);
+				int curGroupID = reader.SolutionExportDataBroker.PipeAdjustmentGroupID(solutionID, pipeAdjustmentGroupIdx);
+				float curRoughness = reader.SolutionExportDataBroker.PipeAdjustmentRoughness(solutionID, pipeAdjustmentGroupIdx);
 				newRow[groupIDCol] = curGroupID;
 				newRow[manningsNCol] = curRoughness;
 				newRow[hazenWilliamsCCol] = curRoughness;

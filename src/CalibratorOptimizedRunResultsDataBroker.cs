@@ -77,13 +77,13 @@ namespace Syrofen.Water.Darwin.Calibrator.Engine.Domain
 			curTable.BeginLoadData();
 
 			int solutionCount = reader.Header.SolutionCount;
-			for (int aIdx = 0; aIdx < solutionCount; aIdx++)
+			for (int solutionIdx = 0; solutionIdx < solutionCount; solutionIdx++)
 			{
 				DataRow newRow = curTable.NewRow();
 				// The solution ID is the zero-based position in the output. It is the same index
 				// that the other brokers take as solutionID.
-				newRow[solutionIDCol] = aIdx;
-				newRow[solutionFitnessCol] = reader.SolutionExportDataBroker.Fitness(aIdx);
+				newRow[solutionIDCol] = solutionIdx;
+				newRow[solutionFitnessCol] = reader.SolutionExportDataBroker.Fitness(solutionIdx);
 				curTable.Rows.Add(newRow);
 			}
 

@@ -50,20 +50,20 @@ namespace Syrofen.Water.Darwin.Calibrator.Engine.Domain
 					int pressurePointCount = reader.SolutionExportDataBroker.PressureComparisonPressurePointCount(solutionID, pressureObservationIdx);
 					int demandSetIDForPressureComparison = int.Parse(reader.SolutionExportDataBroker.PressureComparisonDemandSetID(solutionID, pressureObservationIdx));
 
-					for (int aIdx = 0; aIdx < pressurePointCount; aIdx++)
+					for (int pressurePointIdx = 0; pressurePointIdx < pressurePointCount; pressurePointIdx++)
 					{
 						DataRow newRow = curTable.NewRow();
 
-						float elevation = reader.SolutionExportDataBroker.PressureComparisonPressurePointElevation(solutionID, pressureObservationIdx, aIdx);
-						float simulatedPressure = reader.SolutionExportDataBroker.PressureComparisonPressurePointSimulatedHGL(solutionID, pressureObservationIdx, aIdx) - elevation;
-						float observedPressure = reader.SolutionExportDataBroker.PressureComparisonPressurePointObservedHGL(solutionID, pressureObservationIdx, aIdx) - elevation;
+						float elevation = reader.SolutionExportDataBroker.PressureComparisonPressurePointElevation(solutionID, pressureObservationIdx, pressurePointIdx);
+						float simulatedPressure = reader.SolutionExportDataBroker.PressureComparisonPressurePointSimulatedHGL(solutionID, pressureObservationIdx, pressurePointIdx) - elevation;
+						float observedPressure = reader.SolutionExportDataBroker.PressureComparisonPressurePointObservedHGL(solutionID, pressureObservationIdx, pressurePointIdx) - elevation;
 						newRow[simulatedPressureCol] = simulatedPressure;
 						newRow[observedPressureCol] = observedPressure;
 						newRow[pressureDifferenceCol] = simulatedPressure - observedPressure;
 
 						newRow[pressureSnapshotIDCol] = demandSetIDForPressureComparison;
 
-						int curJunctionID = int.Parse(reader.SolutionExportDataBroker.PressureComparisonPressurePointNodeID(solutionID, pressureObservationIdx, aIdx));
+						int curJunctionID = int.Parse(reader.SolutionExportDataBroker.PressureComparisonPressurePointNodeID(solutionID, pressureObservationIdx, pressurePointIdx));
 						newRow[snapshotPressureJunctionIDCol] = ResultFakeIDMapper.GetRealElementIDForFakeIDUniversal(null, curJunctionID);
 
 						curTable.Rows.Add(newRow);
@@ -142,9 +142,9 @@ namespace Syrofen.Water.Darwin.Calibrator.Engine.Domain
 				{
 					int curPointCount = pointCount(observationIdx);
 					double sumOfSquares = 0;
-					for (int aIdx = 0; aIdx < curPointCount; aIdx++)
+					for (int pointIdx = 0; pointIdx < curPointCount; pointIdx++)
 					{
-						double curDifference = difference(observationIdx, aIdx);
+						double curDifference = difference(observationIdx, pointIdx);
 						sumOfSquares = sumOfSquares + curDifference * curDifference;
 					}
 

@@ -134,22 +134,22 @@ namespace Syrofen.Water.Darwin.Calibrator.Engine.Domain
                     int demandSetIDForFlowComparison = int.Parse(reader.SolutionExportDataBroker.FlowComparisonDemandSetID(solutionID, flowObservationIdx));
 
 
-                    for (int aIdx = 0; aIdx < flowPointCount; aIdx++)
+                    for (int flowPointIdx = 0; flowPointIdx < flowPointCount; flowPointIdx++)
                     {
                         DataRow newRow = curTable.NewRow();
 
                         // Both flows are taken as absolute values, so a flow reversed against the
                         // link direction still compares by magnitude. The difference is simulated
                         // minus observed.
-                        float observedFlow = Math.Abs(reader.SolutionExportDataBroker.FlowComparisonFlowPointObservedFlow(solutionID, flowObservationIdx, aIdx));
-                        float simulatedFlow = Math.Abs(reader.SolutionExportDataBroker.FlowComparisonFlowPointSimulatedFlow(solutionID, flowObservationIdx, aIdx));
+                        float observedFlow = Math.Abs(reader.SolutionExportDataBroker.FlowComparisonFlowPointObservedFlow(solutionID, flowObservationIdx, flowPointIdx));
+                        float simulatedFlow = Math.Abs(reader.SolutionExportDataBroker.FlowComparisonFlowPointSimulatedFlow(solutionID, flowObservationIdx, flowPointIdx));
 
                         newRow[simulatedFlowCol] = simulatedFlow;
                         newRow[observedFlowCol] = observedFlow;
                         newRow[flowDifferenceCol] = simulatedFlow - observedFlow;
                         newRow[flowSnapshotIDCol] = demandSetIDForFlowComparison;
 
-                        int flowPipeID = int.Parse(reader.SolutionExportDataBroker.FlowComparisonFlowPointLinkID(solutionID, flowObservationIdx, aIdx));
+                        int flowPipeID = int.Parse(reader.SolutionExportDataBroker.FlowComparisonFlowPointLinkID(solutionID, flowObservationIdx, flowPointIdx));
                         newRow[snapshotFlowPipeIDCol] = flowPipeID;
 
                         curTable.Rows.Add(newRow);
@@ -199,19 +199,19 @@ namespace Syrofen.Water.Darwin.Calibrator.Engine.Domain
                     int hglPointCount = reader.SolutionExportDataBroker.PressureComparisonPressurePointCount(solutionID, hglObservationIdx);
                     int demandSetIDForHGLComparison = int.Parse(reader.SolutionExportDataBroker.PressureComparisonDemandSetID(solutionID, hglObservationIdx));
 
-                    for (int aIdx = 0; aIdx < hglPointCount; aIdx++)
+                    for (int hglPointIdx = 0; hglPointIdx < hglPointCount; hglPointIdx++)
 					{
 						DataRow newRow = curTable.NewRow();
 
-                        float simulatedHGL = reader.SolutionExportDataBroker.PressureComparisonPressurePointSimulatedHGL(solutionID, hglObservationIdx, aIdx);
-                        float observedHGL = reader.SolutionExportDataBroker.PressureComparisonPressurePointObservedHGL(solutionID, hglObservationIdx, aIdx);
+                        float simulatedHGL = reader.SolutionExportDataBroker.PressureComparisonPressurePointSimulatedHGL(solutionID, hglObservationIdx, hglPointIdx);
+                        float observedHGL = reader.SolutionExportDataBroker.PressureComparisonPressurePointObservedHGL(solutionID, hglObservationIdx, hglPointIdx);
                         newRow[simulatedHglCol] = simulatedHGL;
                         newRow[observedHglCol] = observedHGL;
                         newRow[hglDifferenceCol] = simulatedHGL - observedHGL;
 
                         newRow[hglSnapshotIDCol] = demandSetIDForHGLComparison; 
 
-						int curJunctionID = int.Parse(reader.SolutionExportDataBroker.PressureComparisonPressurePointNodeID(solutionID, hglObservationIdx, aIdx));
+						int curJunctionID = int.Parse(reader.SolutionExportDataBroker.PressureComparisonPressurePointNodeID(solutionID, hglObservationIdx, hglPointIdx));
 						//it appears that the Calibrator handles fake ID's, but hopefully this call is not harmful
 						curJunctionID = ResultFakeIDMapper.GetRealElementIDForFakeIDUniversal(null, curJunctionID);
 						newRow[snapShotHglJunctionIDCol] = curJunctionID;
