@@ -34,51 +34,51 @@ namespace Syrofen.Water.Darwin.Calibrator.ResultReader
 			string[] lines = File.ReadAllLines(fileName);
 			for (int lineIdx = 0; lineIdx < lines.Length; lineIdx++)
 			{
-				string[] f = lines[lineIdx].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-				if (f.Length == 0 || f[0].StartsWith("#"))
+				string[] fields = lines[lineIdx].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+				if (fields.Length == 0 || fields[0].StartsWith("#"))
 				{
 					continue;
 				}
 
-				switch (f[0])
+				switch (fields[0])
 				{
 					case "solution":
-						solution = new Solution(Number(f[1]));
+						solution = new Solution(Number(fields[1]));
 						solutions.Add(solution);
 						break;
 					case "pipegroup":
-						pipeGroup = new PipeGroup(int.Parse(f[1]), Number(f[2]));
+						pipeGroup = new PipeGroup(int.Parse(fields[1]), Number(fields[2]));
 						solution.PipeGroups.Add(pipeGroup);
 						break;
 					case "pipe":
-						pipeGroup.Pipes.Add(new PipeAdjustmentPipe(int.Parse(f[1]), Number(f[2]), Number(f[3])));
+						pipeGroup.Pipes.Add(new PipeAdjustmentPipe(int.Parse(fields[1]), Number(fields[2]), Number(fields[3])));
 						break;
 					case "junctiongroup":
-						junctionGroup = new JunctionGroup(int.Parse(f[1]), int.Parse(f[2]), Number(f[3]));
+						junctionGroup = new JunctionGroup(int.Parse(fields[1]), int.Parse(fields[2]), Number(fields[3]));
 						solution.JunctionGroups.Add(junctionGroup);
 						break;
 					case "junction":
-						junctionGroup.Nodes.Add(new JunctionAdjustmentNode(int.Parse(f[1]), Number(f[2]), Number(f[3])));
+						junctionGroup.Nodes.Add(new JunctionAdjustmentNode(int.Parse(fields[1]), Number(fields[2]), Number(fields[3])));
 						break;
 					case "status":
-						solution.LinkStatuses.Add(new int[] { int.Parse(f[1]), int.Parse(f[2]), int.Parse(f[3]), int.Parse(f[4]) });
+						solution.LinkStatuses.Add(new int[] { int.Parse(fields[1]), int.Parse(fields[2]), int.Parse(fields[3]), int.Parse(fields[4]) });
 						break;
 					case "flowobservation":
-						flowObservation = new Observation(f[1]);
+						flowObservation = new Observation(fields[1]);
 						solution.FlowObservations.Add(flowObservation);
 						break;
 					case "flow":
-						flowObservation.Points.Add(new ComparisonPoint(f[1], Number(f[2]), Number(f[3]), 0));
+						flowObservation.Points.Add(new ComparisonPoint(fields[1], Number(fields[2]), Number(fields[3]), 0));
 						break;
 					case "pressureobservation":
-						pressureObservation = new Observation(f[1]);
+						pressureObservation = new Observation(fields[1]);
 						solution.PressureObservations.Add(pressureObservation);
 						break;
 					case "pressure":
-						pressureObservation.Points.Add(new ComparisonPoint(f[1], Number(f[2]), Number(f[3]), Number(f[4])));
+						pressureObservation.Points.Add(new ComparisonPoint(fields[1], Number(fields[2]), Number(fields[3]), Number(fields[4])));
 						break;
 					default:
-						throw new FormatException(fileName + " line " + (lineIdx + 1) + ": unknown record '" + f[0] + "'");
+						throw new FormatException(fileName + " line " + (lineIdx + 1) + ": unknown record '" + fields[0] + "'");
 				}
 			}
 
